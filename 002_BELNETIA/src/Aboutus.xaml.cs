@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup.Settings;
 using Xamarin.Essentials;
 
 namespace BELNETIA
