@@ -23,6 +23,7 @@ public class Phone : IPlatformServices, ISystemResourcesProvider, IIsolatedStora
         Device.SetIdiom(TargetIdiom.Phone);
         DependencyService.RegisterSingleton<ISystemResourcesProvider>(this);
         MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, OnAlert);
+        NavigationExtension.PopupStack.Clear();
         new App();
         Enable();
     }
