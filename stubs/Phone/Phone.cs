@@ -37,7 +37,7 @@ public class Phone : IPlatformServices, ISystemResourcesProvider, IIsolatedStora
             Console.Write(phone.Screen());
     }
 
-    public static Page Top => NavigationExtension.PopupStack.Count > 0
+    static Page Top => NavigationExtension.PopupStack.Count > 0
         ? NavigationExtension.PopupStack[NavigationExtension.PopupStack.Count - 1]
         : Application.Current.MainPage;
 

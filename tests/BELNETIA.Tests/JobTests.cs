@@ -100,12 +100,11 @@ public class JobTests : IDisposable
     {
         Start(Open, Header, Button);
         server.Stop();
-        Application.Current.MainPage = new MainPage();
-        var screen = phone.Screen();
+        server = null;
+        var screen = new Phone().Screen();
         Assert.StartsWith("MainPage\nLblUserDetail: مرحبا بكم\n", screen);
         Assert.Contains("WvVIdeo: \n", screen);
         Assert.DoesNotContain("StackSubscribe", screen);
-        server = null;
     }
 
     [Fact]
