@@ -1,6 +1,7 @@
 // Stand-in for the phone and its Xamarin.Forms platform: it starts the app without a platform, shows
 // the screen as text and takes taps, typing, the back button and the network state from standard input.
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -16,16 +17,21 @@ public class Phone : IPlatformServices, ISystemResourcesProvider, IIsolatedStora
 {
     // The alert on screen, answered by the next line.
     public AlertArguments Alert;
+    int alerts;
+    Page shown;
+    readonly MainThread main = new MainThread();
 
     public Phone()
     {
+        SynchronizationContext.SetSynchronizationContext(main);
         Device.PlatformServices = this;
         Device.SetIdiom(TargetIdiom.Phone);
         DependencyService.RegisterSingleton<ISystemResourcesProvider>(this);
         MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, OnAlert);
+        Application.Current?.MainPage.SendDisappearing(); // the app started before this one is gone
         NavigationExtension.PopupStack.Clear();
         new App();
-        Enable();
+        Settle();
     }
 
     public static void Main()
@@ -50,6 +56,7 @@ public class Phone : IPlatformServices, ISystemResourcesProvider, IIsolatedStora
         {
             var alert = Alert;
             Alert = null;
+            alerts--;
             alert.SetResult(words[0] == "yes");
         }
         else if (words[0] == "tap")
@@ -67,14 +74,49 @@ public class Phone : IPlatformServices, ISystemResourcesProvider, IIsolatedStora
             Connectivity.NetworkAccess = NetworkAccess.None;
         else if (words[0] == "online")
             Connectivity.NetworkAccess = NetworkAccess.Internet;
-        Enable();
+        Settle();
         return true;
     }
 
-    // The page on screen is drawn by the platform, which lets it show its alerts.
-    void Enable() => Top.IsPlatformEnabled = true;
+    // Runs what the app's awaits hand back to the main thread until all it started has ended or waits for an alert.
+    void Settle()
+    {
+        for (Action next = null; ; next?.Invoke())
+        {
+            Enable();
+            if (main.Queue.Count == 0 && main.Running == alerts)
+                return;
+            main.Queue.TryTake(out next, 100);
+        }
+    }
 
-    void OnAlert(Page page, AlertArguments alert) => Alert = alert;
+    // The page on screen is drawn by the platform, which lets it show its alerts, and tells it when it appears and goes.
+    void Enable()
+    {
+        Top.IsPlatformEnabled = true;
+        if (shown == Application.Current.MainPage)
+            return;
+        shown?.SendDisappearing();
+        shown = Application.Current.MainPage;
+        shown.SendAppearing();
+    }
+
+    void OnAlert(Page page, AlertArguments alert)
+    {
+        Alert = alert;
+        alerts++;
+    }
+
+    // The phone's main thread: its queue and the count of the app's async handlers still running.
+    class MainThread : SynchronizationContext
+    {
+        public readonly BlockingCollection<Action> Queue = new BlockingCollection<Action>();
+        public int Running;
+
+        public override void Post(SendOrPostCallback callback, object state) => Queue.Add(() => callback(state));
+        public override void OperationStarted() => Interlocked.Increment(ref Running);
+        public override void OperationCompleted() => Interlocked.Decrement(ref Running);
+    }
 
     public string Screen()
     {
