@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Threading.Tasks;
 using System.Xml;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Extensions;
@@ -25,7 +26,6 @@ namespace BELNETIA
             BtnAbout.Clicked += BtnAbout_Clicked;
             BtnContact.Clicked += BtnContact_Clicked;
             BtnComplaints.Clicked += BtnComplaints_Clicked;
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
 
             LblUserDetail.Text = "مرحبا بكم";
 
@@ -37,6 +37,18 @@ namespace BELNETIA
             {
                 NetworkNotAvailable();
             }
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
         }
 
         private void BtnComplaints_Clicked(object sender, EventArgs e)
@@ -83,13 +95,13 @@ namespace BELNETIA
             }
         }
 
-        protected void NetworkAvilable()
+        protected async void NetworkAvilable()
         {
             LoadVideo();
             CheckVersion();
 
             //Check control values from vps and fill in list object
-            settings = CheckFlags() ?? new List<SettingsFlags>();
+            settings = await Task.Run(() => CheckFlags()) ?? new List<SettingsFlags>();
 
             //get flage for IS_VAITING_FOR_APPROVAL
             //if user have subscribe before and wait for approve
@@ -178,7 +190,7 @@ namespace BELNETIA
                 decimal CurrentVersionString = Convert.ToDecimal(Xamarin.Essentials.VersionTracking.CurrentBuild);
                 XmlDocument doc;
                 doc = new XmlDocument();
-                doc.Load("http://api.example/json/androidlatestversion.xml");
+                await Task.Run(() => doc.Load("http://api.example/json/androidlatestversion.xml"));
 
                 List<AndroidVersion> mylist2 = new List<AndroidVersion>();
                 XmlNodeList chaneleslist123 = doc.SelectNodes("/ArrayOfT");
@@ -251,14 +263,14 @@ namespace BELNETIA
 
         }
 
-        protected void LoadVideo()
+        protected async void LoadVideo()
         {
             //read xml file for update video channell
             try
             {
                 XmlDocument doc;
                 doc = new XmlDocument();
-                doc.Load("http://feeds.example/xmlfiles/qtvlive.xml");
+                await Task.Run(() => doc.Load("http://feeds.example/xmlfiles/qtvlive.xml"));
 
                 List<SolmetorStreamingLive> mylist2 = new List<SolmetorStreamingLive>();
                 XmlNodeList chaneleslist123 = doc.SelectNodes("/ArrayOfT");

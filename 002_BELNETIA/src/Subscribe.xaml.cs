@@ -36,11 +36,11 @@ namespace BELNETIA
                 request.Method = "POST";
                 request.ContentType = "application/json; charset=utf-8";
                 request.Headers.Add("key", "YOUR_API_KEY");
-                using (var stream = new StreamWriter(request.GetRequestStream()))
+                using (var stream = new StreamWriter(await request.GetRequestStreamAsync()))
                 {
                     stream.Write(JsonConvert.SerializeObject(new { Name = TxtName.Text, Mobile = TxtMobile.Text }));
                 }
-                request.GetResponse().Dispose();
+                (await request.GetResponseAsync()).Dispose();
             }
             catch (Exception)
             {

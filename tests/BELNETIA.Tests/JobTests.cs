@@ -108,6 +108,19 @@ public class JobTests : IDisposable
     }
 
     [Fact]
+    public void SlowNetworkDoesNotHoldUpTheMainPage()
+    {
+        Start(Open);
+        var slow = new TcpListener(IPAddress.Loopback, 0);
+        slow.Start();
+        WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)slow.LocalEndpoint).Port);
+        System.Threading.Tasks.Task.Delay(3000).ContinueWith(_ => slow.Stop());
+        var watch = Stopwatch.StartNew();
+        new MainPage();
+        Assert.InRange(watch.ElapsedMilliseconds, 0, 2000);
+    }
+
+    [Fact]
     public void AnotherBuildOffersTheUpdate()
     {
         StartOnBuild("9999", Open);
@@ -120,12 +133,16 @@ public class JobTests : IDisposable
     public void NetworkBackOnlineLoadsVideoAndFlagsAgain()
     {
         Start(Open, Header, Button);
+        var left = Application.Current.MainPage;
+        phone.Run("tap BtnAbout");
+        phone.Run("tap BtnBack");
         Video("2");
         Flags("IS_VAITING_FOR_APPROVAL=TRUE");
         phone.Run("offline");
         phone.Run("online");
         Assert.Contains("WvVIdeo: http://feeds.example/live/2.m3u8\n", phone.Screen());
         Assert.DoesNotContain("StackSubscribe", phone.Screen());
+        Assert.Equal("http://feeds.example/live/1.m3u8", ((UrlWebViewSource)left.FindByName<WebView>("WvVIdeo").Source).Url);
     }
 
     [Fact]
