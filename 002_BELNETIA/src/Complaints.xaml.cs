@@ -27,12 +27,19 @@ namespace BELNETIA {
             List<string> p = new List<string>();
             p.Add("ideas@contact.example");
 
-            await Email.ComposeAsync(new EmailMessage
+            try
             {
-                Subject = "Complaints and Suggestions From SHARIK App",
-                Body = MessageBox.Text + "\n",
-                To = p
-            });
+                await Email.ComposeAsync(new EmailMessage
+                {
+                    Subject = "Complaints and Suggestions From SHARIK App",
+                    Body = MessageBox.Text + "\n",
+                    To = p
+                });
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("SHARIK", "No mail app is available to send the message.", "OK");
+            }
         }
 
         private void BtnBack_Clicked(object sender, EventArgs e)

@@ -47,9 +47,14 @@ namespace Xamarin.Essentials
 
     public static class Email
     {
+        // False on a phone with no mail app, where composing throws.
+        public static bool HasComposer = true;
+
         // The phone's mail composer: prints the message it would open.
         public static Task ComposeAsync(EmailMessage message)
         {
+            if (!HasComposer)
+                throw new NotSupportedException("No mail app");
             Console.WriteLine("Mail composer: To: " + string.Join(", ", message.To));
             Console.WriteLine("Subject: " + message.Subject);
             Console.WriteLine("Body: " + message.Body);

@@ -52,6 +52,7 @@ public class JobTests : IDisposable
     public void Dispose()
     {
         server?.Stop();
+        Email.HasComposer = true;
         Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
         Directory.Delete(data, true);
     }
@@ -179,6 +180,10 @@ public class JobTests : IDisposable
         phone.Run("tap BtnSend");
         Assert.Contains("To: ideas@contact.example\nSubject: Complaints and Suggestions From SHARIK App\nBody: \n\n", output.ToString());
         Assert.Contains("Body: idea\n\n", output.ToString());
+        Email.HasComposer = false;
+        phone.Run("tap BtnSend");
+        Assert.Equal("No mail app is available to send the message.", phone.Alert.Message);
+        phone.Run("yes");
         phone.Run("tap BtnBack");
         Assert.IsType<MainPage>(Application.Current.MainPage);
     }
