@@ -33,10 +33,9 @@ namespace BELNETIA
                  recipients.Add("errors@contact.example");
             else
                 recipients.Add("info@contact.example");
-            await SendEmail("Message From Sharik Mobile App",MessageBox.Text,recipients);
-            // Runs only after ComposeAsync returns, or after it throws and the exception is
-            // swallowed below, so the typed text is cleared either way.
-            MessageBox.Text = string.Empty;
+            // The typed text is cleared only once the mail composer has it.
+            if (await SendEmail("Message From Sharik Mobile App",MessageBox.Text,recipients))
+                MessageBox.Text = string.Empty;
         }
         protected override bool OnBackButtonPressed()
         {
@@ -52,7 +51,7 @@ namespace BELNETIA
             Application.Current.MainPage = new MainPage();
         }
 
-        public async Task SendEmail(string subject, string body, List<string> recipients)
+        public async Task<bool> SendEmail(string subject, string body, List<string> recipients)
         {
             try
             {
@@ -63,10 +62,12 @@ namespace BELNETIA
                     To = recipients
                 };
                 await Xamarin.Essentials.Email.ComposeAsync(message);
+                return true;
             }
             catch (Exception)
             {
-
+                await DisplayAlert("SHARIK", "No mail app is available to send the message.", "OK");
+                return false;
             }
         }
     }
