@@ -72,8 +72,7 @@ namespace BELNETIA
             var result = await DisplayAlert("SHARIK", "Do you want to quit SHARIK?", "YES", "NO");
             if (result)
             {
-                var closer = Process.GetCurrentProcess();
-                closer.CloseMainWindow();
+                Process.GetCurrentProcess().CloseMainWindow();
             }
         }
 
@@ -82,7 +81,7 @@ namespace BELNETIA
             await Navigation.PushPopupAsync(new Subscribe(), true);
         }
 
-        private void Connectivity_ConnectivityChanged(object sender, Xamarin.Essentials.ConnectivityChangedEventArgs e)
+        private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
             //network access change then check network to upadte
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
@@ -122,8 +121,8 @@ namespace BELNETIA
                 if (rowGetText != null && rowGetText.falgvalue != "--")
                 {
                     LblSubscribeText.IsVisible = true;
-                    LblSubscribeText.Text = rowGetText.falgvalue.ToString();
-                    ControlCodes.loginHeaderText = rowGetText.falgvalue.ToString();
+                    LblSubscribeText.Text = rowGetText.falgvalue;
+                    ControlCodes.loginHeaderText = rowGetText.falgvalue;
                 }
                 else
                 {
@@ -187,22 +186,21 @@ namespace BELNETIA
             VersionTracking.Track();
             try
             {
-                decimal CurrentVersionString = Convert.ToDecimal(Xamarin.Essentials.VersionTracking.CurrentBuild);
-                XmlDocument doc;
-                doc = new XmlDocument();
+                decimal currentBuild = Convert.ToDecimal(VersionTracking.CurrentBuild);
+                var doc = new XmlDocument();
                 await Task.Run(() => doc.Load("http://api.example/json/androidlatestversion.xml"));
 
-                List<AndroidVersion> mylist2 = new List<AndroidVersion>();
-                XmlNodeList chaneleslist123 = doc.SelectNodes("/ArrayOfT");
+                List<AndroidVersion> versions = new List<AndroidVersion>();
+                XmlNodeList nodes = doc.SelectNodes("/ArrayOfT");
 
-                foreach (XmlNode channel in chaneleslist123)
+                foreach (XmlNode node in nodes)
                 {
-                    AndroidVersion myvar = new AndroidVersion();
-                    myvar.version = channel.SelectSingleNode("T").InnerText;
-                    mylist2.Add(myvar);
+                    AndroidVersion version = new AndroidVersion();
+                    version.version = node.SelectSingleNode("T").InnerText;
+                    versions.Add(version);
                 }
 
-                if (Convert.ToDecimal(mylist2[0].version.ToString().Trim()) != CurrentVersionString)
+                if (Convert.ToDecimal(versions[0].version.Trim()) != currentBuild)
                 {
                     var result = await DisplayAlert("SOLMETOR SHARIK", "New Update available..", "UPDATE", "CANCEL");
                     if (result)
@@ -221,7 +219,7 @@ namespace BELNETIA
         {
             try
             {
-                List<SettingsFlags> mylist = new List<SettingsFlags>();
+                List<SettingsFlags> flags = new List<SettingsFlags>();
                 //webrequest from url
                 var request = (HttpWebRequest)WebRequest.Create("http://api.example/api/GetControleValues/Post/");
 
@@ -229,7 +227,7 @@ namespace BELNETIA
                 request.Accept = "application/json; charset=utf-8";
                 request.Headers.Add("key", "YOUR_API_KEY");
                 string content;
-                using (var response = (HttpWebResponse)request.GetResponse())
+                using (var response = request.GetResponse())
                 using (var stream = new StreamReader(response.GetResponseStream()))
                 {
                     //do stream
@@ -242,15 +240,15 @@ namespace BELNETIA
                 //for each row in json add to list
                 foreach (var jsonRow in jsonObject)
                 {
-                    SettingsFlags setv = new SettingsFlags();
-                    setv.id = jsonRow["Id"];
-                    setv.flag = jsonRow["Flag"];
-                    setv.falgvalue = jsonRow["FlagValue"];
+                    SettingsFlags row = new SettingsFlags();
+                    row.id = jsonRow["Id"];
+                    row.flag = jsonRow["Flag"];
+                    row.falgvalue = jsonRow["FlagValue"];
 
-                    mylist.Add(setv);
+                    flags.Add(row);
                 }
 
-                return mylist;
+                return flags;
             }
             catch (Exception)
             {
@@ -268,20 +266,19 @@ namespace BELNETIA
             //read xml file for update video channell
             try
             {
-                XmlDocument doc;
-                doc = new XmlDocument();
+                var doc = new XmlDocument();
                 await Task.Run(() => doc.Load("http://feeds.example/xmlfiles/qtvlive.xml"));
 
-                List<SolmetorStreamingLive> mylist2 = new List<SolmetorStreamingLive>();
-                XmlNodeList chaneleslist123 = doc.SelectNodes("/ArrayOfT");
+                List<SolmetorStreamingLive> channels = new List<SolmetorStreamingLive>();
+                XmlNodeList nodes = doc.SelectNodes("/ArrayOfT");
 
-                foreach (XmlNode channel in chaneleslist123)
+                foreach (XmlNode node in nodes)
                 {
-                    SolmetorStreamingLive myvar = new SolmetorStreamingLive();
-                    myvar.url = channel.SelectSingleNode("T").InnerText;
-                    mylist2.Add(myvar);
+                    SolmetorStreamingLive channel = new SolmetorStreamingLive();
+                    channel.url = node.SelectSingleNode("T").InnerText;
+                    channels.Add(channel);
                 }
-                WvVIdeo.Source = mylist2[0].url.ToString();
+                WvVIdeo.Source = channels[0].url;
             }
             catch (Exception)
             {
