@@ -12,7 +12,7 @@ namespace BELNETIA
         public Aboutus()
         {
             InitializeComponent();
-            WvAboutUs.Source = $"http://aboutpage.example/info/aboutus.aspx";
+            WvAboutUs.Source = "http://aboutpage.example/info/aboutus.aspx";
             WvAboutUs.BackgroundColor = Color.Red;
             BtnBack.Clicked += BtnBack_Clicked;
         }

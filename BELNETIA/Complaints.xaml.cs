@@ -4,14 +4,12 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace BELNETIA {
-    public partial class Complaints : global::Xamarin.Forms.ContentPage {
-        
-        private string LocalPath;
+    public partial class Complaints : ContentPage {
 
         public Complaints() {
-            this.InitializeComponent();
-            this.BtnBack.Clicked += new global::System.EventHandler(BtnBack_Clicked);
-            this.BtnSend.Clicked += new global::System.EventHandler(BtnSend_Clicked);
+            InitializeComponent();
+            BtnBack.Clicked += BtnBack_Clicked;
+            BtnSend.Clicked += BtnSend_Clicked;
         }
         protected override async void OnAppearing() {
             base.OnAppearing();
@@ -24,8 +22,8 @@ namespace BELNETIA {
         /// </summary>
         private async void BtnSend_Clicked(object sender, EventArgs e)
         {
-            List<string> p = new List<string>();
-            p.Add("ideas@contact.example");
+            List<string> recipients = new List<string>();
+            recipients.Add("ideas@contact.example");
 
             try
             {
@@ -33,7 +31,7 @@ namespace BELNETIA {
                 {
                     Subject = "Complaints and Suggestions From SHARIK App",
                     Body = MessageBox.Text + "\n",
-                    To = p
+                    To = recipients
                 });
             }
             catch (Exception)
